@@ -1,3 +1,4 @@
+-- Datos del servidor Kactus de reemplazo (stubs/KactusServer): se cargan en una base SQLite en memoria al iniciar.
 create table usuarios (usuario text primary key, clave text not null, nombre text);
 insert into usuarios values ('admin', 'kactus', 'Administrador');
 create table programas (codigo text primary key, ruta text);
