@@ -31,14 +31,11 @@ namespace KactusServer
 
         public static ServiceHost Abrir(string direccion)
         {
-            lock (typeof(KNmPapswWCF))
+            if (conexion == null)
             {
-                if (conexion == null)
-                {
-                    conexion = new SqliteConnection("Data Source=:memory:");
-                    conexion.Open();
-                    Ejecutar(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "kactus.sql")), null, 0, out _);
-                }
+                conexion = new SqliteConnection("Data Source=:memory:");
+                conexion.Open();
+                Ejecutar(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "kactus.sql")), null, 0, out _);
             }
             ServiceHost host = new ServiceHost(typeof(KNmPapswWCF));
             host.AddServiceEndpoint(typeof(IKNmPapswWCF), new NetTcpBinding(SecurityMode.None), direccion);
