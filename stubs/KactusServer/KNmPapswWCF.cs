@@ -38,7 +38,7 @@ namespace KactusServer
                 Ejecutar(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "kactus.sql")), null, 0, out _);
             }
             ServiceHost host = new ServiceHost(typeof(KNmPapswWCF));
-            host.AddServiceEndpoint(typeof(IKNmPapswWCF), new NetTcpBinding(SecurityMode.None), direccion);
+            host.AddServiceEndpoint(typeof(IKNmPapswWCF), new NetTcpBinding(SecurityMode.Transport), direccion);
             host.Open();
             return host;
         }
