@@ -10,7 +10,7 @@ namespace KNmPapswBD
     [ComVisible(true), GuidAttribute("34936E7A-9D0E-49C2-A57A-1182726F1B11")]
     public interface IKNmPapsw
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string servicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -30,8 +30,8 @@ namespace KNmPapswBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_servicio;
         // ************ Métodos de IAppServer ************
         public object AS_ApplyUpdates(System.String ProviderName, System.Object Delta, System.Int32 MaxErrors, out System.Int32 ErrorCount, ref System.Object OwnerData)
         {
@@ -518,7 +518,7 @@ namespace KNmPapswBD
         }
         #region Auxiliares
         void InicializaServer(){
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if(ProgramLogin(g_data_in,out g_data_out,out g_Txterror)==1){
                 throw new COMException(g_Txterror);
             }
@@ -527,11 +527,11 @@ namespace KNmPapswBD
 
         #region .Net
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new KactusDiscovery.ServiceWrapper<KNmPapswBD.ServiceReference.IKNmPapswWCF>(valueA, valueB).Channel;
+            g_servidor = servidor;
+            g_servicio = servicio;
+            com = new KactusDiscovery.ServiceWrapper<KNmPapswBD.ServiceReference.IKNmPapswWCF>(servidor, servicio).Channel;
         }
 
         void OnChannelFaulted(Object sender, EventArgs e)

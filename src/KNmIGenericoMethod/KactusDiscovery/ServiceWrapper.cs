@@ -2,7 +2,7 @@ using System.ServiceModel;
 
 namespace KactusDiscovery
 {
-    // Canal WCF hacia el servicio valueB del servidor de aplicaciones valueA ("servidor:puerto"), con la seguridad
+    // Canal WCF hacia un servicio del servidor de aplicaciones ("servidor:puerto"), con la seguridad
     // de transporte de Windows (cifra y firma) en .NET Framework; el net.tcp de Mono no la implementa y envía en claro.
     public class ServiceWrapper<T>
     {
