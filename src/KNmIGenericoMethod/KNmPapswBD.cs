@@ -26,7 +26,7 @@ namespace KNmPapswBD
     public class KNmPapsw : IKNmPapsw, IAppServer, IDisposable
     {
         IKNmPapswWCF com;
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         object g_data_in;
         object g_data_out;
         string g_Txterror;
@@ -147,7 +147,7 @@ namespace KNmPapswBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ce)
             {
@@ -172,7 +172,7 @@ namespace KNmPapswBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ce)
             {
@@ -197,7 +197,7 @@ namespace KNmPapswBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ce)
             {
@@ -222,7 +222,7 @@ namespace KNmPapswBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ce)
             {
@@ -246,7 +246,7 @@ namespace KNmPapswBD
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ce)
             {
@@ -313,11 +313,11 @@ namespace KNmPapswBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + Message);                
+                throw new COMException(ce.GetType().FullName + MensajeInactividad);                
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + Message);
+                throw new COMException(te.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ce)
             {
@@ -337,11 +337,11 @@ namespace KNmPapswBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ce)
             {
@@ -361,11 +361,11 @@ namespace KNmPapswBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ce)
             {
@@ -388,11 +388,11 @@ namespace KNmPapswBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ce)
             {
@@ -414,11 +414,11 @@ namespace KNmPapswBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ce)
             {
@@ -439,11 +439,11 @@ namespace KNmPapswBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ce)
             {
@@ -505,11 +505,11 @@ namespace KNmPapswBD
             }
             catch (CommunicationException ce)
             {
-                throw new COMException(ce.GetType().FullName + "  " + Message);
+                throw new COMException(ce.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException te)
             {
-                throw new COMException(te.GetType().FullName + "  " + Message);
+                throw new COMException(te.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ce)
             {
