@@ -377,7 +377,7 @@ namespace KNmPapswBD
         {
             try
             {
-                object[] param = (object[])pArrPrograma; ;
+                object[] param = (object[])pArrPrograma;
                 object[] obj;
                 com.BuscarPathProgramaArreglo(param, pStParams, pStTipUsua, pStCodUsua, out obj);
                 pDataOUT = obj;
@@ -405,8 +405,7 @@ namespace KNmPapswBD
             try
             {
                 object[] param = (object[])pDataIN;
-                int ret = com.GenerarRMT(param);
-                return ret;
+                return com.GenerarRMT(param);
             }
             catch (FaultException ue)
             {
