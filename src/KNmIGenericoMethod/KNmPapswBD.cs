@@ -46,7 +46,7 @@ namespace KNmPapswBD
                 throw new COMException(ue.Message);
 
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -54,7 +54,7 @@ namespace KNmPapswBD
                 else { return data; }
                 
             }
-            catch (TimeoutException te)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount,ref OwnerData);
@@ -101,14 +101,14 @@ namespace KNmPapswBD
             {
                 throw new COMException(ue.Message);
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object data = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param ,ref OwnerData);
                 Params = "";
                 return data;                
             }
-            catch (TimeoutException te)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object data = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param ,ref OwnerData);
@@ -140,7 +140,7 @@ namespace KNmPapswBD
             {
                 throw new COMException(ue.Message);
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, tmpObj);
@@ -165,7 +165,7 @@ namespace KNmPapswBD
             {
                 throw new COMException(ue.Message);
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -190,7 +190,7 @@ namespace KNmPapswBD
             {
                 throw new COMException(ue.Message);
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -215,7 +215,7 @@ namespace KNmPapswBD
             {
                 throw new COMException(ue.Message);
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType,ref OwnerData);
@@ -464,7 +464,7 @@ namespace KNmPapswBD
             {
                 throw new COMException(ue.Message);
             }
-            catch (CommunicationException ce)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object[] param = (object[])pDataIN;
@@ -473,7 +473,7 @@ namespace KNmPapswBD
                 pDataOUT = obj;
                 return ret;
             }
-            catch (TimeoutException te)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object[] param = (object[])pDataIN;
